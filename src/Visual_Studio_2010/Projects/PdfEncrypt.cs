@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace DraroVik {
+    /// <summary>
+    /// Encrypt pdf file
+    /// </summary>
+    static class PdfEncrypt {
+        internal static int EncryptLevel = 0;
+        internal static string MasterPassword;
+        internal static string UserPassword;
+
+        [DllImport("PDFLock.dll", EntryPoint = "SetPDFlocked", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
+        internal static extern int SetPDFlocked( string FileName, string mp, string up, string enc, int print, int copy, int change, int fill, int comm, int cont, int doca, int prlow );
+
+        internal static void EncryptPDFDocument(string ExportFileName) {
+            try {
+                if (EncryptLevel != 0) {
+                    PdfEncrypt.SetPDFlocked(ExportFileName, MasterPassword, UserPassword, "128", 1, 0, 0, 0, 0, 0, 0, 1);
+                    Helper.WriteLogMessage("PDF Document encrypted");
+                }
+            } catch (Exception Ex) {
+                throw Ex;
+            }
+        }
+    }
+}
