@@ -12,7 +12,7 @@ using System.Data;
 using CrystalDecisions.Windows.Forms;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using SYSPROMA_SRS2013;
+using SYSPROMA_SRS;
 
 namespace DraroVik
 {

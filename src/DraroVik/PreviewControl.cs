@@ -890,8 +890,8 @@ namespace DraroVik
                     }
                     WorkFile = String.Concat(DocumentType.Replace(' ', '_'), "_", WorkFile);
                 }
+                WorkFile = WorkFile.Replace('/', ' ');
                 this.ClientTemplate = Path.Combine(Path.GetDirectoryName(this.TemplateFile), WorkFile);
-                this.ClientTemplate = this.ClientTemplate.Replace('/', ' ');
 
                 if (File.Exists(this.ClientTemplate))
                     File.Delete(this.ClientTemplate);

@@ -53,12 +53,12 @@ namespace DraroVik.EmailExport
             Process p = new Process();
             try
             {
-                if (!File.Exists(Application.StartupPath + @"\SYSPROOfficeCloud.exe"))
+                if (!File.Exists(Path.Combine(Application.StartupPath, "SYSPROOfficeCloud.exe")))
                 {
                     throw new System.InvalidProgramException("Could not find program 'BELMEVELOfficeCloud.exe' in " + Application.StartupPath);
                 }
 
-                p.StartInfo.FileName = Application.StartupPath + @"\SYSPROOfficeCloud.exe";
+                p.StartInfo.FileName = Path.Combine(Application.StartupPath, "SYSPROOfficeCloud.exe");
                 p.StartInfo.Arguments = "\"" + CommandLineArgument + "\" " + OperationName;
                 p.Start();
                 p.WaitForExit();
@@ -101,6 +101,7 @@ namespace DraroVik.EmailExport
                         break;
                     }
                 case 404: //File not found
+                case 148: //404 as Unix reports it (exit codes are 8-bit)
                     {
                         string arguments = SysproofficeCloudProcess.StartInfo.Arguments;
                         int split = arguments.LastIndexOf(' ');
