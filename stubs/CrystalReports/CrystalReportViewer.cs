@@ -23,7 +23,10 @@ namespace CrystalDecisions.Windows.Forms
             this.printButton.Click += (sender, e) => this.PrintReport();
             this.exportButton.Click += (sender, e) => this.ExportReport();
             this.Controls.Add(this.page);
-            this.Controls.Add(new ToolStrip(this.printButton, this.exportButton));
+            ToolStrip toolStrip = new ToolStrip();
+            toolStrip.Items.Add(this.printButton);
+            toolStrip.Items.Add(this.exportButton);
+            this.Controls.Add(toolStrip);
         }
 
         public int ActiveViewIndex { get; set; }
@@ -36,14 +39,14 @@ namespace CrystalDecisions.Windows.Forms
 
         public bool ShowPrintButton
         {
-            get { return this.printButton.Visible; }
-            set { this.printButton.Visible = value; }
+            get { return this.printButton.Available; }
+            set { this.printButton.Available = value; }
         }
 
         public bool ShowExportButton
         {
-            get { return this.exportButton.Visible; }
-            set { this.exportButton.Visible = value; }
+            get { return this.exportButton.Available; }
+            set { this.exportButton.Available = value; }
         }
 
         public object ReportSource
