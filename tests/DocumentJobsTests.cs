@@ -86,6 +86,7 @@ namespace DraroVik.Tests
             Assert.Equal("", s.Control.CreateDocument(input, ""));
             string guid = s.Field<string>("DocumentGuidName");
             Assert.Equal(new[] { "SorDetail_" + guid, "SorMaster_" + guid }, Tables(guid));
+            Assert.Contains("msdata:parent=\"SorMaster\" msdata:child=\"SorDetail\"", File.ReadAllText(s.FileIn("Sales_Order_SalesReport.rpt")));
 
             Assert.Equal("", typeof(PreviewControl).GetMethod(unload).Invoke(s.Control, new object[] { "", "" }));
             Assert.Empty(Tables(guid));
