@@ -34,7 +34,7 @@ namespace DraroVik.Tests
             Assert.True(web.Visible && web.Parent == s.Control && web.Dock == DockStyle.Fill);
             Assert.False(s.Field<Control>("crvPreview").Visible || s.Field<Control>("tabPreview").Visible);
             // Mono's WebBrowser (Mono.NullBrowser) keeps no Url: the path navigated to is the control's.
-            Assert.Equal(s.FileIn("archive-SO_000123.pdf"), s.Field<string>("ArchivePDFFileName"));
+            Assert.Equal(s.FileIn("archive/SO_000123.pdf"), s.Field<string>("ArchivePDFFileName"));
             Assert.Contains("SetArchiveViewerPDF", s.Log);
         }
 
@@ -49,7 +49,7 @@ namespace DraroVik.Tests
             Assert.Same(s.Field<Control>("tpRPT"), s.Field<Control>("crvPreview").Parent);
             Assert.Same(s.Field<Control>("tpPDF"), s.Field<Control>("webPreview").Parent);
             Assert.Contains("Bayside Bikes", s.Viewer());
-            Assert.Equal(s.FileIn("archive-SO_000123.pdf"), s.Field<string>("ArchivePDFFileName"));
+            Assert.Equal(s.FileIn("archive/SO_000123.pdf"), s.Field<string>("ArchivePDFFileName"));
 
             Assert.Equal("", s.Control.PreviewFromArchive(Input(s, 3, "<AllowPreviewPDF>true", "<AllowPreviewPDF>false"), ""));
             Assert.Same(s.Control, s.Field<Control>("crvPreview").Parent);
@@ -61,11 +61,11 @@ namespace DraroVik.Tests
         public void PreviewFromArchive_MissingFileDeniedPdfOrBadType_ReturnsTheException()
         {
             Sample s = new Sample();
-            string rpt = Input(s, 1, "archive-SO_000123<", "none<");
-            Assert.Equal("Exception: The file '" + s.FileIn("none.rpt") + "' does not exist", s.Control.PreviewFromArchive(rpt, ""));
+            string rpt = Input(s, 1, "SO_000123<", "none<");
+            Assert.Equal("Exception: The file '" + s.FileIn("archive/none.rpt") + "' does not exist", s.Control.PreviewFromArchive(rpt, ""));
 
-            File.Delete(s.FileIn("archive-SO_000123.pdf"));
-            Assert.Equal("Exception: The file '" + s.FileIn("archive-SO_000123.pdf") + "' does not exist", s.Control.PreviewFromArchive(Input(s, 3), ""));
+            File.Delete(s.FileIn("archive/SO_000123.pdf"));
+            Assert.Equal("Exception: The file '" + s.FileIn("archive/SO_000123.pdf") + "' does not exist", s.Control.PreviewFromArchive(Input(s, 3), ""));
 
             string denied = Input(s, 2, "<AllowPreviewPDF>true", "<AllowPreviewPDF>false");
             Assert.Equal("Exception: You have been denied access to PDF documents in the archive viewer.", s.Control.PreviewFromArchive(denied, ""));
@@ -78,8 +78,8 @@ namespace DraroVik.Tests
             Sample s = Shown();
             Assert.Equal("", s.Control.PreviewFromArchive(Input(s, 3), ""));
 
-            Assert.Equal("", s.Control.CleanupArchive(s.Folder, ""));
-            Assert.False(Directory.Exists(s.Folder));
+            Assert.Equal("", s.Control.CleanupArchive(s.FileIn("archive"), ""));
+            Assert.False(Directory.Exists(s.FileIn("archive")));
             Assert.Null(s.Field<CrystalReportViewer>("crvPreview").ReportSource);
             Assert.False(s.Field<Control>("tabPreview").Visible || s.Field<Control>("webPreview").Visible);
 
@@ -103,7 +103,7 @@ namespace DraroVik.Tests
         {
             Sample s = new Sample();
             string mark = Guid.NewGuid().ToString("N");
-            s.Input("archive-SO_000123.rpt", "Bayside Bikes", mark);
+            s.Input("archive/SO_000123.rpt", "Bayside Bikes", mark);
             DateTime start = DateTime.Now.AddSeconds(-1);
             Assert.Equal("", s.Control.PreviewFromArchive(Input(s, 1), ""));
 

@@ -16,10 +16,10 @@ namespace DraroVik.Tests
 
         internal Sample()
         {
-            Directory.CreateDirectory(this.Folder);
             string data = Path.Combine(Path.GetDirectoryName(typeof(Sample).Assembly.Location), "..", "examples", "data");
-            foreach (string file in Directory.GetFiles(data))
-                File.WriteAllText(Path.Combine(this.Folder, Path.GetFileName(file)), File.ReadAllText(file).Replace("/tmp/DraroVik", this.Folder));
+            Directory.CreateDirectory(Path.Combine(this.Folder, "archive"));
+            foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+                File.WriteAllText(this.FileIn(file.Substring(data.Length + 1)), File.ReadAllText(file).Replace("/tmp/DraroVik", this.Folder));
         }
 
         internal string Log { get { return File.ReadAllText(this.FileIn("DraroVik.log")); } }
