@@ -4,7 +4,7 @@
 # libqpdf (PDFLock.dll's replacement) and a Java runtime registered in Mono's registry.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
-pkgs="mono-complete xvfb xauth postgresql unixodbc odbc-postgresql default-jre-headless cups cups-client cups-pdf
+pkgs="mono-complete xvfb xauth postgresql unixodbc odbc-postgresql default-jre-headless cups cups-client printer-driver-cups-pdf
       libqpdf-dev qpdf poppler-utils gcc"
 missing=$(for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
@@ -32,7 +32,10 @@ mkdir -p "$java_key"
 # Printers: cups-pdf queues named as the sample inputs name them
 service cups start >/dev/null 2>&1 || cupsd
 for i in $(seq 1 20); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.5; done
+# cups-pdf makes one PDF a job: with cupsManualCopies the filters put the copies in it, collated or not, as pages
+ppd=$(mktemp) && sed '/^\*PCFileName/a *cupsManualCopies: True' /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd > "$ppd"
 for q in Office_Printer Warehouse_Printer; do
-    lpstat -p "$q" >/dev/null 2>&1 || lpadmin -p "$q" -E -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd
+    grep -qs cupsManualCopies "/etc/cups/ppd/$q.ppd" || lpadmin -p "$q" -E -v cups-pdf:/ -P "$ppd"
 done
+rm -f "$ppd"
 lpadmin -d Office_Printer
