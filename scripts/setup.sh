@@ -32,10 +32,13 @@ mkdir -p "$java_key"
 # Printers: cups-pdf queues named as the sample inputs name them
 service cups start >/dev/null 2>&1 || cupsd
 for i in $(seq 1 20); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.5; done
-# cups-pdf makes one PDF a job: with cupsManualCopies the filters put the copies in it, collated or not, as pages
-ppd=$(mktemp) && sed '/^\*PCFileName/a *cupsManualCopies: True' /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd > "$ppd"
+# cups-pdf makes one PDF a job: the filters put the copies in it as pages, collated or not, PostScript jobs too (through
+# the PDF filters, which collate as asked, and poppler's pdftops, which keeps the text readable)
+ppd=$(mktemp) && sed '/^\*PCFileName/a *cupsManualCopies: True\n*cupsFilter2: "application/vnd.cups-pdf application/postscript 100 pdftops"' \
+    /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd > "$ppd"
 for q in Office_Printer Warehouse_Printer; do
-    grep -qs cupsManualCopies "/etc/cups/ppd/$q.ppd" || lpadmin -p "$q" -E -v cups-pdf:/ -P "$ppd"
+    lpoptions -p "$q" 2>/dev/null | grep -q pdftops-renderer=pdftops ||
+        lpadmin -p "$q" -E -v cups-pdf:/ -P "$ppd" -o pdftops-renderer-default=pdftops
 done
 rm -f "$ppd"
 lpadmin -d Office_Printer
