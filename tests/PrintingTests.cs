@@ -100,7 +100,7 @@ namespace DraroVik.Tests
         }
 
         [Fact]
-        public void Print_NoPreviewNorDefaultPrinter_AsksInTheDialog_CancelPrintsNothing()
+        public void Print_NoPreviewNorDefaultPrinter_AsksInTheDialog_CancelPrintsNothing_OkPrintsToTheChosenPrinter()
         {
             string input = this.s.Input("print-preview.xml", "<DefaultPrinter>Warehouse_Printer</DefaultPrinter>", "");
             Assert.Equal("", this.s.Control.CreateDocument(input, ""));
