@@ -3,7 +3,8 @@
 //  - <EmailRecipients> (formEmail.showAddressBook): the names in To and Cc are resolved against AddressBook.txt
 //    (next to this program) and written to the OutputFilename as <EmailRecipients><To/><Cc/></EmailRecipients>.
 //  - <OutLook><EmailItems><EmailItem> (Helper.SendEmail): each item is written as an .eml into the outbox
-//    (see EmlWriter). Exit code 0 when done, 1 with a message on stderr when not.
+//    (see EmlWriter), its recipients' names resolved as Outlook does on sending. An item sent without being shown
+//    (Show='False') to no one is refused, as Outlook refuses it. Exit code 0 when done, 1 with a message on stderr when not.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,8 +31,16 @@ namespace BELMEVELEmailClient
                     ResolveRecipients(xmlDoc);
                 else if (xmlDoc.DocumentElement.Name == "OutLook")
                 {
+                    Dictionary<string, string> addressBook = ReadAddressBook();
                     foreach (XmlNode emailItem in xmlDoc.SelectNodes("/OutLook/EmailItems/EmailItem"))
+                    {
+                        string recipients = string.Empty;
+                        foreach (XmlNode aNode in emailItem.SelectNodes("To | CC | Bcc"))
+                            recipients += aNode.InnerText = Resolve(aNode.InnerText, addressBook);
+                        if (recipients.Length == 0 && emailItem.SelectSingleNode("@Show[.='False']") != null)
+                            throw new InvalidDataException("There must be at least one name in the To, Cc, or Bcc box.");
                         Console.WriteLine(EmlWriter.WriteEml(emailItem, string.Empty));
+                    }
                 }
                 else
                     throw new InvalidDataException("Unknown XML document '" + xmlDoc.DocumentElement.Name + "'.");
