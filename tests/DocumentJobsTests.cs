@@ -140,7 +140,7 @@ namespace DraroVik.Tests
         {
             Sample s = new Sample();
             Assert.Equal("", s.Control.LoadEnv("", ""));
-            Assert.Equal("", s.Control.CreateDocument(s.FileIn("document-fax.xml"), "").Length > 0 ? "" : "no pdf");
+            Assert.EndsWith(".pdf", s.Control.CreateDocument(s.FileIn("document-fax.xml"), ""));
 
             Assert.Equal("", s.Control.DeleteTempFolder("", ""));
             Assert.False(Directory.Exists(s.Folder));
