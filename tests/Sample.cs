@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 
 
@@ -52,7 +53,7 @@ namespace DraroVik.Tests
 
         internal static string Run(string program, string arguments)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 }))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
@@ -60,9 +61,10 @@ namespace DraroVik.Tests
             }
         }
 
+        /// <summary>The PDF's text, ligatures (the printed "ff" of a folder name) as their letters.</summary>
         internal static string PdfText(string file)
         {
-            return Run("pdftotext", "\"" + file + "\" -");
+            return Run("pdftotext", "\"" + file + "\" -").Replace("\uFB00", "ff");
         }
     }
 }
