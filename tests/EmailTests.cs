@@ -159,7 +159,7 @@ namespace DraroVik.Tests
         }
 
         [Fact]
-        public void CreateDocument_EmailWithPrintFlagsLevel1_ReturnsThePdfEncryptedPrintableNotCopyable()
+        public void CreateDocument_EmailWithPrintFlagsLevel1_ReturnsThePdfEncryptedPrintableNotCopyable_AFailedLockThrows()
         {
             string pdf = this.s.Control.CreateDocument(this.s.FileIn("email-encrypted.xml"), "");
 
@@ -167,6 +167,10 @@ namespace DraroVik.Tests
             Assert.Contains("R = 4\nP = -1340\nUser password = user\n", encryption);
             Assert.Contains("print high resolution: allowed", encryption);
             Assert.Contains("extract for any purpose: not allowed", encryption);
+
+            MethodInfo encrypt = typeof(PreviewControl).Assembly.GetType("DraroVik.PdfEncrypt").GetMethod("EncryptPDFDocument", BindingFlags.NonPublic | BindingFlags.Static);
+            Exception failed = Assert.Throws<TargetInvocationException>(() => encrypt.Invoke(null, new object[] { this.s.FileIn("none.pdf") })).InnerException;
+            Assert.Equal("The PDF document '" + this.s.FileIn("none.pdf") + "' could not be encrypted (error 1)", failed.Message);
         }
 
         [Theory]

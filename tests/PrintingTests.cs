@@ -91,9 +91,9 @@ namespace DraroVik.Tests
         [Theory]
         [InlineData("document-preview.xml", "Office_Printer", 1)]
         [InlineData("print-preview.xml", "Warehouse_Printer", 3)]
-        public void Print_AfterPreview_PrintsToThePreviewPrintersElseToTheDefaultPrinter(string input, string queue, int pages)
+        public void Print_AfterPreview_PrintsToThePreviewPrintersOnceWithoutCopies_ElseToTheDefaultPrinter(string input, string queue, int pages)
         {
-            Assert.Equal("", this.s.Control.CreateDocument(this.s.FileIn(input), ""));
+            Assert.Equal("", this.s.Control.CreateDocument(this.s.Input(input, "Copies=\"1\" ", ""), ""));
             Assert.Equal("", this.s.Control.print("", ""));
 
             Assert.Equal(pages, this.Printed(queue).Length);

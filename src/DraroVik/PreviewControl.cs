@@ -1579,7 +1579,7 @@ namespace DraroVik
                         {
                             string PrinterName = Node.InnerText;
 
-                            short Copies = 0;
+                            short Copies = 1;
                             if (Node.Attributes.GetNamedItem("Copies") != null)
                             {
                                 if (!Int16.TryParse(Node.Attributes.GetNamedItem("Copies").Value, out Copies))
