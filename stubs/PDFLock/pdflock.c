@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native PDFLock.dll, written from our caller (src/Visual_Studio_2010/Projects/PdfEncrypt.cs):
+ * Stand-in for the native PDFLock.dll, written from our caller (src/DraroVik/PdfEncrypt.cs):
  *   int SetPDFlocked(file, owner_pw, user_pw, enc, print, copy, change, fill, comm, cont, doca, prlow)
  * Encrypts the PDF file in place with libqpdf (written to a temp file beside it, then renamed over it):
  * 128-bit AES (R4), owner and user passwords as given. Every flag is a grant (1 = allowed):
