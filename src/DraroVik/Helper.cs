@@ -151,7 +151,7 @@ namespace DraroVik
                 else
                 {
                     work = StripCDATA(aNode.InnerText.Trim());
-                    retValue = (aNode == null) ? DefaultValue : bool.Parse(string.IsNullOrEmpty(work) ? "false" : work);
+                    retValue = bool.Parse(string.IsNullOrEmpty(work) ? "false" : work);
                 }
 
             }
@@ -311,7 +311,6 @@ namespace DraroVik
                     outlookKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Office\\14.0\\Outlook");
                     if (outlookKey != null)
                     {
-                        string[] valNames = new string[outlookKey.ValueCount];
                         foreach (string name in outlookKey.GetValueNames())
                         {
                             if (name.Length >= 7 && string.Compare(name.Substring(0, 7), "bitness", true) == 0 && string.Compare(outlookKey.GetValue(name).ToString(), "x64", true) == 0)

@@ -16,7 +16,7 @@ namespace DraroVik {
         internal static void EncryptPDFDocument(string ExportFileName) {
             try {
                 if (EncryptLevel != 0) {
-                    int Result = PdfEncrypt.SetPDFlocked(ExportFileName, MasterPassword, UserPassword, "128", 1, 0, 0, 0, 0, 0, 0, 1);
+                    int Result = SetPDFlocked(ExportFileName, MasterPassword, UserPassword, "128", 1, 0, 0, 0, 0, 0, 0, 1);
                     if (Result != 0) {
                         throw new Exception(String.Format("The PDF document '{0}' could not be encrypted (error {1})", ExportFileName, Result));
                     }

@@ -654,7 +654,7 @@ namespace DraroVik
 
 
                 Helper.WriteLogMessage("Setting up archive file names");
-                this.ArchiveRPTFileName = this.ArchivePDFFileName = this.ArchivePDFFileName = String.Empty;
+                this.ArchiveRPTFileName = this.ArchivePDFFileName = String.Empty;
                 switch (this.ArchiveType)
                 {
                     case 1:
@@ -1385,7 +1385,7 @@ namespace DraroVik
                 this.SQLConnectionMethod = this.SQLAuthenticationMethod = 0;
                 this.ReportPaperSize = 2;
 
-                this.SQLServerName = this.SQLDSNName = this.ConnectionString = this.SQLDSNName = this.SQLUserName = this.SQLPassword = this.TableJoins
+                this.SQLServerName = this.SQLDSNName = this.ConnectionString = this.SQLUserName = this.SQLPassword = this.TableJoins
                     = String.Empty;
 
                 //Load XML file for parsing
@@ -1656,7 +1656,7 @@ namespace DraroVik
                         }
                     }
 
-                    char[] charSeparators = new char[] { ';', ';', ';' };
+                    char[] charSeparators = new char[] { ';' };
                     string[] aPrintFlags = PrintFlagString.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
 
                     if (aPrintFlags.Length != 0)
@@ -2031,7 +2031,7 @@ namespace DraroVik
             this.CR2013Valid = false;
             try
             {
-                System.Reflection.Assembly assembly = System.Reflection.Assembly.Load("CrystalDecisions.CrystalReports.Engine, Version=13.0.2000.0, Culture=neutral,PublicKeyToken=692fbea5521e1304");
+                System.Reflection.Assembly.Load("CrystalDecisions.CrystalReports.Engine, Version=13.0.2000.0, Culture=neutral,PublicKeyToken=692fbea5521e1304");
                 this.CR2013Valid = true;
             }
             catch (FileNotFoundException)

@@ -264,9 +264,9 @@ namespace DraroVik
                 writer.Close();
 
                 // now run the Address Book Executable
-                Process EmailAddress = new Process();
-                EmailAddress.StartInfo = new ProcessStartInfo(Helper.getEmailClientName(), "\"" + xmlShowAddressBook + "\"");
-                EmailAddress.Start();
+                Process AddressBook = new Process();
+                AddressBook.StartInfo = new ProcessStartInfo(Helper.getEmailClientName(), "\"" + xmlShowAddressBook + "\"");
+                AddressBook.Start();
 
                 // Wait for the Output File to get Written to and Created before continuing
                 bool InProgress = true;
@@ -361,7 +361,6 @@ namespace DraroVik
                 string userTempFolder = Path.GetTempPath();
 
                 string testFileName = string.Empty;
-                string uniqueFileName;
                 bool InProgress = true;
                 int CurrentFileNum = 1;
                 do
@@ -388,9 +387,7 @@ namespace DraroVik
                     else
                         InProgress = false;
                 } while (InProgress);
-                uniqueFileName = testFileName;
-
-                return uniqueFileName;
+                return testFileName;
             }
             catch (Exception)
             {
