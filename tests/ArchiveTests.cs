@@ -73,7 +73,7 @@ namespace DraroVik.Tests
         }
 
         [Fact]
-        public void CleanupArchive_ClearsTheViewersAndDeletesTheFolder_ReturnsAFolderThatRemains()
+        public void CleanupArchive_ClearsTheViewersAndDeletesTheFolder_RetryingALockedFile_ReturnsAFolderThatRemains()
         {
             Sample s = Shown();
             Assert.Equal("", s.Control.PreviewFromArchive(Input(s, 3), ""));
@@ -90,11 +90,13 @@ namespace DraroVik.Tests
             try
             {
                 Assert.Equal(kept, s.Control.CleanupArchive(kept, ""));
+                new Thread(() => { Thread.Sleep(500); Sample.Run("chattr", "-i " + Path.Combine(kept, "locked.pdf")); }).Start();
+                Assert.Equal("", s.Control.CleanupArchive(kept, ""));   // unlocked while it retries
             }
             finally
             {
                 Sample.Run("chattr", "-i " + Path.Combine(kept, "locked.pdf"));
-                Directory.Delete(kept, true);
+                if (Directory.Exists(kept)) { Directory.Delete(kept, true); }
             }
         }
 

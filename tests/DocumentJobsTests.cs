@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DraroVik.Tests
@@ -40,10 +42,10 @@ namespace DraroVik.Tests
         [Theory]
         [InlineData("document-email.xml")]
         [InlineData("document-fax.xml")]
-        public void CreateDocument_EmailOrFax_ReturnsThePdfHoldingTheData(string input)
+        public void CreateDocument_EmailOrFax_ReturnsThePdfHoldingTheData_CompanyWithoutAttributesTakesTheDefaults(string input)
         {
             Sample s = new Sample();
-            string pdf = s.Control.CreateDocument(s.FileIn(input), "");
+            string pdf = s.Control.CreateDocument(s.Input(input, "<Company LanguageCode=\"EN\" PrintCoverSheet=\"false\" UseEmailClient=\"true\">", "<Company>"), "");
 
             Assert.Equal(s.FileIn("Sales Order_000123.pdf"), pdf);
             Assert.Contains("Bayside Bikes", Sample.PdfText(pdf));
@@ -113,6 +115,8 @@ namespace DraroVik.Tests
             Assert.Equal("Exception: Invalid XML document.  'DocumentKey' value is missing.", s.Control.CreateDocument(input, ""));
             input = s.Input("document-fax.xml", "<Operator OperCode=\"ADMIN\">ADMIN</Operator>", "");
             Assert.Equal("Exception: Invalid XML document.  'Operator' value is missing.", s.Control.CreateDocument(input, ""));
+            input = s.Input("document-email.xml", " OperCode=\"ADMIN\"", "");
+            Assert.Equal("Exception: Invalid XML document.  'OperCode' value is missing.", s.Control.CreateDocument(input, ""));
         }
 
         [Fact]
@@ -144,6 +148,17 @@ namespace DraroVik.Tests
 
             Assert.Equal("", s.Control.DeleteTempFolder("", ""));
             Assert.False(Directory.Exists(s.Folder));
+        }
+
+        [Fact]
+        public void NewControls_LeaveOneAssemblyResolveHandler()
+        {
+            Sample s = new Sample();
+            Assert.EndsWith(".pdf", s.Control.CreateDocument(s.FileIn("document-fax.xml"), ""));
+            new PreviewControl();
+            int logged = s.Log.Length;
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("DraroVikMissing"));
+            Assert.Single(Regex.Matches(s.Log.Substring(logged), "currentDomain_AssemblyResolve start"));
         }
 
         private const string SqlOptions = "<UseSqlDriver>true</UseSqlDriver><SRSOptimization><Authentication>1</Authentication><SQLServerName>localhost</SQLServerName>"

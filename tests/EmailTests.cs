@@ -116,7 +116,7 @@ namespace DraroVik.Tests
         }
 
         [Fact]
-        public void Email_FormEmailWithOffice365_MailsThroughTheCloudProgram()
+        public void Email_FormEmailWithOffice365_MailsThroughTheCloudProgram_ANextDocumentWithoutItThroughTheEmailClient()
         {
             Assert.Equal("", this.s.Control.CreateDocument(this.s.FileIn("email-cloud.xml"), ""));
             this.s.Control.email("", "");
@@ -125,6 +125,12 @@ namespace DraroVik.Tests
             string eml = this.Eml();
             Assert.Contains("X-BELMEVEL-Integration: MSOffice365; Account=sales@example.com\r\n", eml);
             Assert.Contains("Bayside Bikes", Sample.PdfText(this.Attachment(eml, "Sales Order_000123.pdf")));
+
+            Directory.Delete(this.outbox, true);
+            Assert.Equal("", this.s.Control.CreateDocument(this.s.FileIn("email-preview.xml"), ""));
+            this.s.Control.email("", "");
+            Send(Dialog<formEmail>());
+            Assert.DoesNotContain("X-BELMEVEL-Integration", this.Eml());
         }
 
         [Theory]
@@ -143,17 +149,18 @@ namespace DraroVik.Tests
 
             string eml = this.Eml();
             Assert.Contains("Subject: Archived sales order 000123\r\n", eml);
-            Assert.Contains("Bayside Bikes", Sample.PdfText(this.Attachment(eml, Regex.Match(eml, "filename=\"(.*)\"").Groups[1].Value)));
+            Assert.Contains("Bayside Bikes", Sample.PdfText(this.Attachment(eml, "Sales Order_000123.pdf")));
         }
 
         [Fact]
         public void CreateDocument_EmailUsingOther_HandsTheXmlWithThePdfToTheOtherApplication()
         {
             Sample.Run("chmod", "+x \"" + this.s.FileIn("email-other.sh") + "\"");
-            Assert.Equal("", this.s.Control.CreateDocument(this.s.FileIn("email-other.xml"), ""));
+            string input = this.s.Input("email-other.xml", "Sales order 000123", "&lt;![CDATA[[Rush] Sales order 000123]]&gt;");
+            Assert.Equal("", this.s.Control.CreateDocument(input, ""));
 
             string xml = File.ReadAllText(this.Mail("*.xml"));
-            Assert.Contains("<EmailTo><![CDATA[anna.meyer@example.com]]></EmailTo><EmailSubject><![CDATA[Sales order 000123]]></EmailSubject>", xml);
+            Assert.Contains("<EmailTo><![CDATA[anna.meyer@example.com]]></EmailTo><EmailSubject><![CDATA[[Rush] Sales order 000123]]></EmailSubject>", xml);
             Assert.Contains("<Attachment><![CDATA[" + this.s.FileIn("Sales Order_000123.pdf") + "]]></Attachment>", xml);
             Assert.Contains("Bayside Bikes", Sample.PdfText(Path.Combine(this.outbox, "Sales Order_000123.pdf")));
         }

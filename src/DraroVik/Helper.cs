@@ -71,9 +71,10 @@ namespace DraroVik
                         + (string.IsNullOrEmpty(LogMessage) ? string.Empty : "-")
                         + " " + LogMessage.TrimEnd();
 
-                    StreamWriter fileStream = new StreamWriter(LogFile, true); // append to log file
-                    fileStream.WriteLine(logDetail);
-                    fileStream.Close();
+                    using (StreamWriter fileStream = new StreamWriter(LogFile, true)) // append to log file
+                    {
+                        fileStream.WriteLine(logDetail);
+                    }
                 }
             }
             catch (Exception) { }   // just ignore
@@ -238,10 +239,11 @@ namespace DraroVik
 
             try
             {
-                if (aNode == null && FailIfNull)
+                XmlNode attrNode = (aNode == null) ? null : aNode.Attributes.GetNamedItem(AttrName);
+                if (attrNode == null && FailIfNull)
                     throw new Exception(string.Format("Invalid XML document.  '{0}' value is missing.", AttrName));
 
-                retValue = (aNode == null) ? DefaultValue : int.Parse(aNode.Attributes.GetNamedItem(AttrName).Value.Trim());
+                retValue = (attrNode == null) ? DefaultValue : int.Parse(attrNode.Value.Trim());
             }
             catch (Exception)
             {
@@ -257,10 +259,11 @@ namespace DraroVik
 
             try
             {
-                if (aNode == null && FailIfNull)
+                XmlNode attrNode = (aNode == null) ? null : aNode.Attributes.GetNamedItem(AttrName);
+                if (attrNode == null && FailIfNull)
                     throw new Exception(string.Format("Invalid XML document.  '{0}' value is missing.", AttrName));
 
-                retValue = (aNode == null) ? DefaultValue : aNode.Attributes.GetNamedItem(AttrName).Value.Trim();
+                retValue = (attrNode == null) ? DefaultValue : attrNode.Value.Trim();
             }
             catch (Exception)
             {
@@ -277,15 +280,16 @@ namespace DraroVik
 
             try
             {
-                if (aNode == null)
+                XmlNode attrNode = (aNode == null) ? null : aNode.Attributes.GetNamedItem(AttrName);
+                if (attrNode == null)
                 {
                     if (FailIfNull)
                         throw new Exception(string.Format("Invalid XML document.  '{0}' value is missing.", AttrName));
                 }
                 else
-                    work = aNode.Attributes.GetNamedItem(AttrName).Value.Trim();
+                    work = attrNode.Value.Trim();
 
-                retValue = (aNode == null) ? DefaultValue : bool.Parse(string.IsNullOrEmpty(work) ? "false" : work);
+                retValue = (attrNode == null) ? DefaultValue : bool.Parse(string.IsNullOrEmpty(work) ? "false" : work);
             }
             catch (Exception)
             {
@@ -480,7 +484,7 @@ namespace DraroVik
                 string destinationExport = string.Empty;
                 if (EmailingPDF)
                 {
-                    destinationExport = Path.Combine(Path.GetTempPath(), Path.GetFileName(GetValidFileName(emailDocFile)));
+                    destinationExport = Path.Combine(Path.GetTempPath(), GetValidFileName(Path.GetFileName(emailDocFile)));
                     File.Copy(emailDocFile, destinationExport, true);
                 }
                 else
@@ -501,19 +505,19 @@ namespace DraroVik
                             eft = ExportFormatType.CrystalReport;
                             break;
                         case 1: // Adobe Acrobat (pdf)
-                            destinationExport = destinationExport.Replace(extRpt, extPdf);
+                            destinationExport = Path.ChangeExtension(destinationExport, extPdf);
                             eft = ExportFormatType.PortableDocFormat;
                             break;
                         case 2: // HTML 3.2 (Html3)
-                            destinationExport = destinationExport.Replace(extRpt, extHtm);
+                            destinationExport = Path.ChangeExtension(destinationExport, extHtm);
                             eft = ExportFormatType.HTML32;
                             break;
                         case 3: // Microsoft Excel (xls)
-                            destinationExport = destinationExport.Replace(extRpt, extXls);
+                            destinationExport = Path.ChangeExtension(destinationExport, extXls);
                             eft = ExportFormatType.Excel;
                             break;
                         case 4: // Microsoft Word (rtf)
-                            destinationExport = destinationExport.Replace(extRpt, extRtf);
+                            destinationExport = Path.ChangeExtension(destinationExport, extRtf);
                             eft = ExportFormatType.RichText;
                             break;
                     }
@@ -570,7 +574,7 @@ namespace DraroVik
         {
             try
             {
-                return (sValue.StartsWith("<![CDATA[")) ? sValue.Substring(sValue.LastIndexOf('[') + 1, sValue.Length - 12) : sValue;
+                return (sValue.StartsWith("<![CDATA[")) ? sValue.Substring(9, sValue.Length - 12) : sValue;
             }
             catch (Exception)
             {

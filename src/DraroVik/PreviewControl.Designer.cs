@@ -21,6 +21,10 @@ namespace DraroVik
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                this.UserControlDestroyed("", "");
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

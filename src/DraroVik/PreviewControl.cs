@@ -30,12 +30,8 @@ namespace DraroVik
 
             //AssemblyResolve
             Helper.WriteLogMessage("Creating AssemblyResolve callback");
+            Helper.currentDomain.AssemblyResolve -= new ResolveEventHandler(Helper.currentDomain_AssemblyResolve);
             Helper.currentDomain.AssemblyResolve += new ResolveEventHandler(Helper.currentDomain_AssemblyResolve);
-        }
-
-        ~PreviewControl()
-        {
-            this.UserControlDestroyed("", "");
         }
 
         #endregion
@@ -768,7 +764,13 @@ namespace DraroVik
                             if (Directory.Exists(TempPath))
                             {
                                 DirectoryInfo FolderToDel = new DirectoryInfo(TempPath);
-                                FolderToDel.Delete(true);
+                                try
+                                {
+                                    FolderToDel.Delete(true);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
 
@@ -1251,6 +1253,7 @@ namespace DraroVik
                     P1.StartInfo.FileName = this.OtherApplication;
                     P1.StartInfo.Arguments = TempInputFile;
                     P1.Start();
+                    P1.Dispose();
                     Helper.WriteLogMessage("Called 3rd party application");
                 }
                 else
@@ -1379,6 +1382,7 @@ namespace DraroVik
 
                 PdfEncrypt.EncryptLevel = 0;
                 PdfEncrypt.MasterPassword = PdfEncrypt.UserPassword = string.Empty;
+                DraroVik.EmailExport.CloudEmail.IsOffice365 = DraroVik.EmailExport.CloudEmail.IsGoogleDocs = false;
 
                 this.UseSQLDriver = false;
                 this.ReportSavedForSql = false;
@@ -1863,6 +1867,10 @@ namespace DraroVik
                                         Helper.WriteLogMessage("   Printing to PrintToPDFprinter failed with: " + ex.Message);
                                         printDocument.PrintToPrinter(prs, ps, false);
                                     }
+                                    else
+                                    {
+                                        throw;
+                                    }
                                 }
                             }
                         }
@@ -2057,6 +2065,7 @@ namespace DraroVik
                     throw new InvalidProgramException("The Java Runtime for BELMEVEL Reporting Services has not been installed. Please ensure BELMEVEL Reporting Services has been installed.");
                 }
 
+                rKey.Close();
                 this.JavaValid = true;
             }
             catch

@@ -276,6 +276,8 @@ namespace DraroVik
                         InProgress = new FileInfo(xmlResolveName).Length <= 0;
                     Thread.Sleep(250);
                 }
+                AddressBook.WaitForExit();   // it has finished writing the Output File when it ends
+                AddressBook.Dispose();
 
                 XmlDocument intXmlFile = new System.Xml.XmlDocument();
                 intXmlFile.Load(xmlResolveName);

@@ -76,7 +76,7 @@ namespace BELMEVELEmailClient
                         Resolve(aNode == null ? string.Empty : aNode.InnerText, addressBook);
                 }
 
-                // formEmail reads the file as soon as it exists and is not empty: write it whole, then move it in place
+                // formEmail reads the file once it is not empty and this program has ended: write it whole, then move it in place
                 string tempFile = outputFile + ".tmp";
                 result.Save(tempFile);
                 if (File.Exists(outputFile))
