@@ -106,6 +106,23 @@ namespace DraroVik.Tests
         }
 
         [Fact]
+        public void CreateDocument_PasswordWithASemicolon_LoadsTheTablesThroughTheSqlDriver()
+        {
+            Sample s = new Sample();
+            string input = s.Input("report-sql.xml", "<Password>srs</Password>", "<Password>srs;x</Password>");
+            ChangePassword("srs", "srs;x");
+            try
+            {
+                Assert.Contains("Alloy wheel set", Sample.PdfText(s.Control.CreateDocument(input, "")));
+                Assert.Contains("Report - Generated with SQL driver", s.Log);
+            }
+            finally
+            {
+                ChangePassword("srs;x", "srs");
+            }
+        }
+
+        [Fact]
         public void CreateDocument_InputMissingOrIncomplete_ReturnsTheException()
         {
             Sample s = new Sample();
@@ -163,6 +180,15 @@ namespace DraroVik.Tests
 
         private const string SqlOptions = "<UseSqlDriver>true</UseSqlDriver><SRSOptimization><Authentication>1</Authentication><SQLServerName>localhost</SQLServerName>"
             + "<DatabaseName>DraroVikDemo_SRS</DatabaseName><DSNName>SRSDocuments</DSNName><UserId>srs</UserId><Password>srs</Password></SRSOptimization>";
+
+        private static void ChangePassword(string password, string newPassword)
+        {
+            using (OdbcConnection connection = new OdbcConnection("Driver={PostgreSQL Unicode};Server=localhost;Database=DraroVikDemo_SRS;Uid=srs;Pwd={" + password + "}"))
+            {
+                connection.Open();
+                new OdbcCommand("ALTER ROLE srs PASSWORD '" + newPassword + "'", connection).ExecuteNonQuery();
+            }
+        }
 
         private static List<string> Tables(string guid)
         {

@@ -64,12 +64,13 @@ namespace SYSPROMA_SRS
 
         internal static string BuildConnectionString(string serverName, string databaseName, string userName, string password, bool integratedSecurity)
         {
-            string connStr = String.Format("Driver={{PostgreSQL Unicode}};Server={0};Port=5432;Database={1}", serverName, databaseName);
+            OdbcConnectionStringBuilder connStr = new OdbcConnectionStringBuilder(String.Format("Driver={{PostgreSQL Unicode}};Server={0};Port=5432;Database={1}", serverName, databaseName));
             if (!integratedSecurity)
             {
-                connStr += String.Format(";Uid={0};Pwd={1}", userName, password);
+                connStr.Add("Uid", userName);
+                connStr.Add("Pwd", password);
             }
-            return connStr;
+            return connStr.ConnectionString;
         }
 
         /// <summary>The document's tables (in the current schema) whose names end with _guid.</summary>

@@ -86,7 +86,7 @@ namespace SYSPROMA_SRS
         {
             try
             {
-                DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+                DbConnectionStringBuilder builder = new DbConnectionStringBuilder(true);
                 builder.ConnectionString = this.ConnectionString;
 
                 string dsnConnStr = String.Format("DSN={0};Database={1};BoolsAsChar=0", this.DSNName, builder["Database"]);
